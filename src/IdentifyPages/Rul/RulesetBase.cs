@@ -133,7 +133,7 @@ namespace IdentifyPages.Rul
         }
 
         // This data method looks always at the customized setting first.
-        internal String AppString(String settingName, Boolean defaultIfNotFound)
+        internal String AppString(String settingName, Boolean defaultIfNotFound = false)
         {
             // Error trap.
             try
@@ -324,7 +324,7 @@ namespace IdentifyPages.Rul
         /// <summary>
         /// Fires an event implemented by client code that is registered via the CallbackEvent event.
         /// </summary>
-        internal void FireEvent(String strName, Object Data)
+        internal void FireEvent(String strName, Object Data = null)
         {
             // If there is optional callback data.
             if (Data != null)
