@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using DCAppleLib;
 using IdentifyPages.Rul;
+using TDCOLib;
 
 namespace IdentifyPages.Rul.Tests
 {
@@ -23,6 +25,41 @@ namespace IdentifyPages.Rul.Tests
             GC.SuppressFinalize(ruleset);
             ruleset.Set("ConfigBase", folder ?? NewFolder());
             return ruleset;
+        }
+
+        /// <summary>
+        /// A setup file with a batch type and the page types Letter and Invoice.
+        /// </summary>
+        internal static DCOSetup NewSetup(string folder)
+        {
+            string path = Path.Combine(folder, "Setup.xml");
+            File.WriteAllText(path, "<S><B type=\"Batch\"/><D type=\"Document\"/><P type=\"Letter\"/><P type=\"Invoice\"/></S>");
+            return new DCOSetup(path);
+        }
+
+        /// <summary>
+        /// A view model made and loaded the way SettingsControl does it.
+        /// </summary>
+        internal static SettingsControlVm LoadedVm(Ruleset ruleset, IDCOSetup setup)
+        {
+            SettingsControlVm vm = new SettingsControlVm(new TestAppInfo(), setup, ruleset);
+            vm.Load(ruleset);
+            vm.SettingsLoaded();
+            return vm;
+        }
+    }
+
+    /// <summary>
+    /// The host's application object.
+    /// </summary>
+    internal class TestAppInfo : IDCAppInfo
+    {
+        public string Name { get { return "TestApp"; } }
+
+        public bool GetKeyValue(string bstrKey, EStorageMode EStorageMode, bool bEncoded, out string pbstrRes)
+        {
+            pbstrRes = Path.Combine(Path.GetTempPath(), "fingerprint");
+            return true;
         }
     }
 }
