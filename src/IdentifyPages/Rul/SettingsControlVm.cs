@@ -1555,8 +1555,8 @@ namespace IdentifyPages.Rul {
 
                         // Create a new node for our next function.
                         funcNode = retval.ImportNode(keyNode, true);
-                        funcNode.Attributes[@"name"].Value = string.Format("{0} {1}{2}", nodeNameBase, pageType, funcNum);
                         ++funcNum;
+                        funcNode.Attributes[@"name"].Value = string.Format("{0} {1}{2}", nodeNameBase, pageType, funcNum);
 
                         funcKeys = funcNode.FirstChild;
                         funcRetVal = funcNode.ChildNodes[1];
