@@ -404,7 +404,7 @@ namespace IdentifyPages.Rul
             // Yes saves, No reloads the stored settings, and Cancel keeps the ruleset open.
             if (scvm.SettingsHaveChangedEx())
             {
-                MessageBoxResult mbr = MessageBox.Show(Properties.Resources.msgBoxTextSaveChanges,
+                MessageBoxResult mbr = MessageBox.Show(string.Format(Properties.Resources.msgBoxTextSaveChanges, Properties.Resources.rulesetName),
                     Properties.Resources.msgBoxTitleSaveChanges, MessageBoxButton.YesNoCancel);
                 if (mbr == MessageBoxResult.Yes)
                 {
