@@ -36,6 +36,11 @@ namespace IdentifyPages.Rul.Tests
             vm.BC_Mappings.RemoveAt(2);
             vm.Save();
             Assert.Equal("", new DCOSetup(setup.Path).GetNodeByName(2, "Letter")["BarcodeIdentify"]);
+
+            // An added row edited after a save is written at the next one.
+            vm.BC_Mappings[0].Barcode = "Z";
+            vm.Save();
+            Assert.Equal("Z,B", new DCOSetup(setup.Path).GetNodeByName(2, "Invoice")["BarcodeIdentify"]);
         }
 
         [Fact]

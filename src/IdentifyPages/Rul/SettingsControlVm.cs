@@ -1320,16 +1320,18 @@ namespace IdentifyPages.Rul {
         } // SaveDCOBarcode
 
         public void ContentCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) {
+            // Barcode rows get the handler that also marks the setup for writing.
+            PropertyChangedEventHandler handler = sender == BC_Mappings ? (PropertyChangedEventHandler)MappingPropertyChangedBC : MappingPropertyChanged;
             // Handle events for adding/removing content.
             if(NotifyCollectionChangedAction.Remove == e.Action) {
                 // Only Add and Remove rewire item handlers; other collection actions only mark the
                 // settings as changed.
                 foreach(INotifyPropertyChanged item in e.OldItems) {
-                    item.PropertyChanged -= MappingPropertyChanged;
+                    item.PropertyChanged -= handler;
                 }
             } else if(NotifyCollectionChangedAction.Add == e.Action) {
                 foreach(INotifyPropertyChanged item in e.NewItems) {
-                    item.PropertyChanged += MappingPropertyChanged;
+                    item.PropertyChanged += handler;
                 }
             }
             SettingsChanged();
