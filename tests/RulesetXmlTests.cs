@@ -1,9 +1,11 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using IdentifyPages.Rul;
 using Xunit;
 using KeywordMapping = IdentifyPages.Rul.SettingsControlVm.KeywordMapping;
+using PageTypeMapping = IdentifyPages.Rul.SettingsControlVm.PageTypeMapping;
 
 namespace IdentifyPages.Rul.Tests
 {
@@ -27,7 +29,13 @@ namespace IdentifyPages.Rul.Tests
         [Fact]
         public void RulesetHoldsTheSavedSettings()
         {
-            Ruleset ruleset = SavedRuleset(vm => { vm.Blank_SizeBytes = 2048; vm.Blank_PageType = "Letter"; });
+            Ruleset ruleset = SavedRuleset(vm =>
+            {
+                vm.Blank_SizeBytes = 2048;
+                vm.Blank_PageType = "Letter";
+                vm.LastType_IsEnabled = true;
+                vm.LastType_Mappings.Add(new PageTypeMapping("Letter", "Invoice"));
+            });
 
             string xml = (string)ruleset.Get("Ruleset");
             Assert.Contains("\n  <part", xml);
@@ -36,6 +44,9 @@ namespace IdentifyPages.Rul.Tests
             Assert.Null(blank.Attribute("disabled"));
             Assert.Equal(new[] { "2048", "Letter" }, blank.Descendants("a").Take(2).Select(a => (string)a.Attribute("v")));
             Assert.Equal("true", (string)Part(rul, "Keywords").Attribute("disabled"));
+            XElement lastType = Part(rul, "Last page type").Elements("func").Single(f => (string)f.Attribute("name") == "Last type Letter1");
+            Assert.Equal("False", (string)lastType.Attribute("disabled"));
+            Assert.Equal(new[] { "Letter", null, "", null, null, "Invoice" }, lastType.Descendants("a").Select(a => (string)a.Attribute("v")));
         }
 
         [Fact]
@@ -84,6 +95,28 @@ namespace IdentifyPages.Rul.Tests
             Assert.Contains("Blank_SizeBytes", vm.Misc_ErrorMsg);
             Assert.Contains("abc", vm.Misc_ErrorMsg);
             Assert.Equal("Letter", vm.Blank_PageType);
+        }
+
+        [Fact]
+        public void NumbersLoadInTheCultureTheyWereSavedIn()
+        {
+            string folder = TestSupport.NewFolder();
+            Ruleset ruleset = TestSupport.NewRuleset(folder);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                SettingsControlVm saving = TestSupport.LoadedVm(ruleset, TestSupport.NewSetup(folder));
+                saving.CC_ProblemValue = 0.75;
+                saving.Save();
+                CultureInfo.CurrentCulture = new CultureInfo("en-US");
+
+                Assert.Equal(0.75, TestSupport.LoadedVm(ruleset, TestSupport.NewSetup(folder)).CC_ProblemValue);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }
