@@ -19,6 +19,8 @@ namespace IdentifyPages.Rul
             this.ruleset = ruleset;
             Title = Properties.Resources.rulesetName;
             RulesetContent.Content = ruleset.GetRulesetControl();
+            // The control lives as long as the ruleset: let it go so that the next window can show it.
+            Closed += (sender, e) => RulesetContent.Content = null;
         }
 
         private void Save_Click(object sender, RoutedEventArgs e)
