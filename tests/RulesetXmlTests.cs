@@ -102,16 +102,17 @@ namespace IdentifyPages.Rul.Tests
         {
             string folder = TestSupport.NewFolder();
             Ruleset ruleset = TestSupport.NewRuleset(folder);
+            TDCOLib.DCOSetup setup = TestSupport.NewSetup(folder);
             CultureInfo culture = CultureInfo.CurrentCulture;
             try
             {
                 CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-                SettingsControlVm saving = TestSupport.LoadedVm(ruleset, TestSupport.NewSetup(folder));
+                SettingsControlVm saving = TestSupport.LoadedVm(ruleset, setup);
                 saving.CC_ProblemValue = 0.75;
                 saving.Save();
                 CultureInfo.CurrentCulture = new CultureInfo("en-US");
 
-                Assert.Equal(0.75, TestSupport.LoadedVm(ruleset, TestSupport.NewSetup(folder)).CC_ProblemValue);
+                Assert.Equal(0.75, TestSupport.LoadedVm(ruleset, setup).CC_ProblemValue);
             }
             finally
             {
