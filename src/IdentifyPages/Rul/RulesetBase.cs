@@ -197,7 +197,7 @@ namespace IdentifyPages.Rul
                     }
 
                     // Add the backslash if it isn't there.
-                    if (strPath.EndsWith(@"\\") == false && strPath.EndsWith("/") == false)
+                    if (strPath.EndsWith(@"\") == false && strPath.EndsWith("/") == false)
                     {
                         // Add trailing backslash.
                         strPath += "\\";
@@ -347,11 +347,12 @@ namespace IdentifyPages.Rul
             }
 
             // Notify the registered handlers.
-            if (EventHandlers != null)
+            EventHandler handlers = EventHandlers;
+            if (handlers != null)
             {
                 // Handlers get EventArgs.Empty and no payload. They must call Get("Event") to read
                 // what fired, which is why _objEvent is assigned before this call.
-                EventHandlers(this, EventArgs.Empty);
+                handlers(this, EventArgs.Empty);
             }
         }
 

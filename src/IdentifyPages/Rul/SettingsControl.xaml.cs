@@ -436,9 +436,9 @@ namespace IdentifyPages.Rul
             {
                 ruleset = value;
                 string expandMultiSetting = ruleset.AppString("Adv_UI_ExpandMulti", true);
-                // A non-blank value that is not "true" or "false" makes Boolean.Parse throw; a
-                // blank one keeps the current setting.
-                expandMulti = String.IsNullOrWhiteSpace(expandMultiSetting) ? expandMulti : Boolean.Parse(expandMultiSetting);
+                // A value that is not "true" or "false", blank included, keeps the current setting.
+                bool expandMultiValue;
+                expandMulti = Boolean.TryParse(expandMultiSetting, out expandMultiValue) ? expandMultiValue : expandMulti;
 
                 // The view model is created only once, from the app info and setup DCO present at
                 // the first assignment.
