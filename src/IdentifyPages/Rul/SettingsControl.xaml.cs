@@ -363,7 +363,7 @@ namespace IdentifyPages.Rul
         }
 
         #endregion // LPT
-        #region Event Helper Funtions
+        #region Event Helper Functions
 
         private void PopupErrorClose_Click(object sender, RoutedEventArgs e)
         {
@@ -399,7 +399,7 @@ namespace IdentifyPages.Rul
             // With no ruleset, no view model or no parent the control has nothing to lose, so
             // closing is allowed.
             if (ruleset == null || scvm == null || this.Parent == null) return true;
-            bool canCloase = true;
+            bool canClose = true;
 
             // Yes saves, No reloads the stored settings, and Cancel keeps the ruleset open.
             if (scvm.SettingsHaveChangedEx())
@@ -414,10 +414,10 @@ namespace IdentifyPages.Rul
                 {
                     Load();
                 }
-                canCloase = mbr != MessageBoxResult.Cancel;
+                canClose = mbr != MessageBoxResult.Cancel;
             }
 
-            return canCloase;
+            return canClose;
         }
 
         internal void RefreshSetupDCO(TDCOLib.IDCOSetup setupDCO)
