@@ -421,8 +421,8 @@ namespace IdentifyPages.Rul {
             // When reading from the UI, the mask is rebuilt from zero by adding each selected
             // item's bit. Selected items with values 1 and 4 give 5, and item 0 contributes 0.
             _bc_Types = loadSettingsToUI ? _bc_Types : 0;
-            ReadOnlyCollection<object> m_icgCollection = icg.Items;
-            for(int i = 0; i < m_icgCollection.Count; ++i) {
+            ReadOnlyCollection<object> icgItems = icg.Items;
+            for(int i = 0; i < icgItems.Count; ++i) {
                 ListBoxItem lbi = icg.ContainerFromIndex(i) as ListBoxItem;
                 // The i-th list item is paired with the i-th key of _miscBarcodeTypes, so the list
                 // must present Misc_BarcodeTypes in the same order. That getter must also have run
@@ -1010,12 +1010,12 @@ namespace IdentifyPages.Rul {
             _fp_ApplicationID = string.IsNullOrWhiteSpace(appName) ? "@TYPE" : appName;
             _fp_CreateNew = false;
             _fp_DefaultNewPageType = "Other";
-            string ForceReadAsFullPathStr = "";
+            string fpDirectory = "";
             if(null != _dcAppInfo) {
-                _dcAppInfo.GetKeyValue(@"*/fingerprint", EStorageMode.storeAsFSPath, false, out ForceReadAsFullPathStr);
+                _dcAppInfo.GetKeyValue(@"*/fingerprint", EStorageMode.storeAsFSPath, false, out fpDirectory);
             }
             // This falls back to the literal shown when the key yields nothing.
-            _fp_Directory = string.IsNullOrWhiteSpace(ForceReadAsFullPathStr) ? @"@APPPATH(fingerprint)" : ForceReadAsFullPathStr;
+            _fp_Directory = string.IsNullOrWhiteSpace(fpDirectory) ? @"@APPPATH(fingerprint)" : fpDirectory;
             _fp_PreserveOrigPageType = false;
             _fp_ProblemValue = 0.7;
             _fp_SearchArea1 = 0.1;
