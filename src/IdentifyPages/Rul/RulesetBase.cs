@@ -112,12 +112,12 @@ namespace IdentifyPages.Rul
         internal void AppData<T>(string settingName, T Value)
         {
             // See if it exists. 
-            KeyValueConfigurationElement sendSettings;
+            KeyValueConfigurationElement setting;
             // The collection indexer returns null for a missing key rather than throwing.
-            sendSettings = _config.AppSettings.Settings[settingName];
+            setting = _config.AppSettings.Settings[settingName];
 
             // Create if it doesn't exist.
-            if (sendSettings == null)
+            if (setting == null)
             {
                 // Add new.
                 _config.AppSettings.Settings.Add(settingName, Value.ToString());
@@ -125,7 +125,7 @@ namespace IdentifyPages.Rul
             else
             {
                 // Update existing.
-                sendSettings.Value = Value.ToString();
+                setting.Value = Value.ToString();
             }
 
             // Save the changes to the configuration file.
@@ -139,13 +139,13 @@ namespace IdentifyPages.Rul
             try
             {
                 // See if it exists. 
-                KeyValueConfigurationElement sendSettings = _config.AppSettings.Settings[settingName];
+                KeyValueConfigurationElement setting = _config.AppSettings.Settings[settingName];
 
                 // Return the stored value if it exists.
-                if (sendSettings != null)
+                if (setting != null)
                 {
                     // Return the stored value.
-                    return sendSettings.Value.ToString();
+                    return setting.Value;
                 }
                 else
                 {
@@ -179,8 +179,8 @@ namespace IdentifyPages.Rul
             _config = null;
             // This is the location of the plug-in assembly, not the host executable. Its settings
             // file therefore sits beside the plug-in, e.g. Foo.dll pairs with Foo.dll.config.
-            string strLocNEW = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            string strName = System.IO.Path.GetFileName(strLocNEW);
+            string strLoc = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string strName = System.IO.Path.GetFileName(strLoc);
             // This stays true when no path is passed, when opening throws, or when the result is
             // null. In all those cases the file next to the assembly is used instead.
             bool defaultSet = true;
@@ -229,7 +229,7 @@ namespace IdentifyPages.Rul
                 ExeConfigurationFileMap map = new ExeConfigurationFileMap();
                 // This open is outside the try block, so a failure here propagates to the caller,
                 // including the constructor.
-                map.ExeConfigFilename = String.Format("{0}.config", strLocNEW);
+                map.ExeConfigFilename = String.Format("{0}.config", strLoc);
 
                 // Open the mapped configuration to get the config setting we need to modify.
                 _config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
